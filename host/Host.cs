@@ -58,7 +58,7 @@ public class Host
 
     private void Handle(string line)
     {
-        string[] words = line.Trim().Split(' ', 2);
+        string[] words = line.Split(' ', 2);
         string rest = words.Length > 1 ? words[1] : "";
         if (inputs.TryGetValue(words[0], out string field))
         {

@@ -69,7 +69,7 @@ namespace UnityEngine
             }
             foreach (Rigidbody2D body in Live().SelectMany(g => g.components.OfType<Rigidbody2D>()))
             {
-                body.transform.position += body.velocity * Time.fixedDeltaTime;
+                body.Step();
             }
             if (input != null)
             {
@@ -276,9 +276,12 @@ namespace UnityEngine
 
         public static bool operator ==(Object a, Object b)
         {
-            bool aGone = a is null || a.destroyed;
-            bool bGone = b is null || b.destroyed;
-            return aGone || bGone ? aGone && bGone : ReferenceEquals(a, b);
+            return Gone(a) || Gone(b) ? Gone(a) && Gone(b) : ReferenceEquals(a, b);
+        }
+
+        private static bool Gone(Object o)
+        {
+            return o is null || o.destroyed || o is Component c && c.gameObject.destroyed;
         }
 
         public static bool operator !=(Object a, Object b)
@@ -625,9 +628,23 @@ namespace UnityEngine
     /// </summary>
     public class Rigidbody2D : Component
     {
+        /// <summary>
+        /// As in Unity's 2D physics by default, a body moves at most 100 units a second.
+        /// </summary>
+        private const float maxSpeed = 100f;
+
         public Vector2 velocity;
         public bool freezeRotation;
         public float gravityScale = 1f;
+
+        internal void Step()
+        {
+            if (velocity.magnitude > maxSpeed)
+            {
+                velocity *= maxSpeed / velocity.magnitude;
+            }
+            transform.position += velocity * Time.fixedDeltaTime;
+        }
 
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
