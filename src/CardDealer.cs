@@ -73,8 +73,8 @@ public class CardDealer : MonoBehaviour
             // RoleList order is fixed by use here: 0 thief, 1 guard, 2 jester.
             assignedCardsString += jesterPlayerName + "-" + chosenJesterCardIndex.ToString() + "-" + GamePlayManager.Instance.RoleList[2].role;
             assignedCardsString += "|";
-            // The index is taken before removal, so it refers to the position in the full list;
-            // clients index the untouched deal lists with it.
+            // Clients index the untouched deal lists. One card is drawn from each of the jester's
+            // and thief's lists, so the drawn index is its position there; guards look theirs up.
             cultistCardList.RemoveAt(jesterRandomCardIndex);
         }
 
@@ -101,7 +101,7 @@ public class CardDealer : MonoBehaviour
                 string playerName = guardPlayer.Data.ContainsKey("PlayerName") ? guardPlayer.Data["PlayerName"].Value : "Unknown Player";
 
                 int guardRandomCardIndex = UnityEngine.Random.Range(0, guardCardsList.Count);
-                int chosenGuardCardIndex = guardRandomCardIndex;
+                int chosenGuardCardIndex = dealGuardCardsList.IndexOf(guardCardsList[guardRandomCardIndex]);
                 Debug.Log("Assigning guard card index: " + chosenGuardCardIndex + " to player: " + playerName);
                 assignedCardsString += playerName + "-" + chosenGuardCardIndex.ToString() + "-" + GamePlayManager.Instance.RoleList[1].role;
                 // The separator is skipped only after the last list entry; if the last player is

@@ -346,15 +346,18 @@ public class LobbyManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The mode is written before the start flag, so clients reacting to the flag can read the
-    /// mode.
+    /// Only the host writes the mode, before its start flag, so clients reacting to the flag can
+    /// read the mode.
     /// </summary>
     private async void StartGame()
     {
-        // The option's display text is what gets stored as the mode string.
-        string selectedType = gameModeSelector.options[gameModeSelector.value].text;
-        await SetLobbyData("gameMode", selectedType, DataObject.VisibilityOptions.Member);
-        Debug.Log("Game mode set...");
+        if (isHost)
+        {
+            // The option's display text is what gets stored as the mode string.
+            string selectedType = gameModeSelector.options[gameModeSelector.value].text;
+            await SetLobbyData("gameMode", selectedType, DataObject.VisibilityOptions.Member);
+            Debug.Log("Game mode set...");
+        }
         await SetPlayerData(KEY_START_GAME, "True", onComplete:() =>
         {
             gameStarted = true;

@@ -24,6 +24,20 @@ public class GameplayTests : Phone
     }
 
     [Fact]
+    public void NoTwoGuardsGetTheSameCard()
+    {
+        string lobbyId = Started(0, "bob", "cy", "di");
+        for (int deal = 0; deal < 12; deal++)
+        {
+            string[] guards = Assigned(lobbyId, "Guard");
+            Assert.Equal(3, guards.Length);
+            Assert.Equal(3, guards.Select(e => e.Split('-')[1]).Distinct().Count());
+            SceneManager.LoadScene("Gameplay");
+            phone.Run(0.1f);
+        }
+    }
+
+    [Fact]
     public void AShakeRollsTheDieWhichBouncesInTheBoxAndRestsTwoSecondsBeforeItGoesToTheTarget()
     {
         Started(0);

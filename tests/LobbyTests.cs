@@ -116,4 +116,20 @@ public class LobbyTests : Phone
         phone.Run(2f);
         Assert.Contains("Canvas/ShakeText", Screen);
     }
+
+    [Fact]
+    public void AGuestThatSeesTheStartKeepsTheHostsModeAndLoadsGameplay()
+    {
+        Lobby lobby = LobbyStore.Create("Room", 4, true, Named("Hal", "True"), "hal");
+        Do("name Bob", "join " + lobby.LobbyCode, "ready");
+        LobbyStore.UpdateLobby(lobby.Id, new System.Collections.Generic.Dictionary<string, DataObject>
+        {
+            ["gameMode"] = new DataObject(DataObject.VisibilityOptions.Member, "Jester", default(DataObject.IndexOptions))
+        });
+        SetPlayer(lobby.Id, "hal", "GameStarted", "True");
+        phone.Run(4.5f);
+        Assert.Equal("Jester", LobbyStore.Get(lobby.Id).Data["gameMode"].Value);
+        Assert.Equal("True", PlayerData(lobby.Id, MyId, "GameStarted"));
+        Assert.Contains("Canvas/ShakeText", Screen);
+    }
 }
