@@ -75,29 +75,28 @@ public class Host
             OnScreen(button)?.GetComponent<Button>().onClick.Invoke();
             return;
         }
-        float[] numbers = words.Length > 1 && words[0] != "name"
-            ? rest.Split(' ').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray() : null;
+        float Number(int index) => float.Parse(rest.Split(' ')[index], CultureInfo.InvariantCulture);
         switch (words[0])
         {
             case "name":
                 break;
             case "mode":
-                OnScreen("GameModeDropdown")?.GetComponent<TMP_Dropdown>().value = (int)numbers[0];
+                OnScreen("GameModeDropdown")?.GetComponent<TMP_Dropdown>().value = (int)Number(0);
                 break;
             case "volume":
-                AudioManager.Instance.SetBackgroundMusicVolume(numbers[0]);
+                AudioManager.Instance.SetBackgroundMusicVolume(Number(0));
                 break;
             case "fade":
-                AudioManager.Instance.StopBackgroundMusicWithFadeOut(numbers[0]);
+                AudioManager.Instance.StopBackgroundMusicWithFadeOut(Number(0));
                 break;
             case "shake":
-                Input.acceleration = new Vector3(numbers[0], numbers[1], 0f);
+                Input.acceleration = new Vector3(Number(0), Number(1), 0f);
                 break;
             case "look":
                 Console.Write(Look());
                 break;
             case "wait":
-                waitFrames = (int)(numbers[0] * FramesPerSecond);
+                waitFrames = (int)(Number(0) * FramesPerSecond);
                 break;
             case "quit":
                 Engine.Quit();
