@@ -152,15 +152,18 @@ namespace UnityEngine
             });
         }
 
-        private static IEnumerable<GameObject> Live()
+        /// <summary>
+        /// The active objects; a destroyed object has left the list already.
+        /// </summary>
+        internal static IEnumerable<GameObject> Live()
         {
-            return objects.ToArray().Where(g => !g.destroyed && g.activeInHierarchy);
+            return objects.ToArray().Where(g => g.activeInHierarchy);
         }
 
         private static IEnumerable<MonoBehaviour> Behaviours()
         {
             return Live().SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray())
-                .Where(m => m.enabled && m.awoken && !m.gameObject.destroyed && m.gameObject.activeInHierarchy);
+                .Where(m => m.enabled && m.awoken && m.gameObject.activeInHierarchy);
         }
 
         private static void EndOfFrame()
@@ -366,8 +369,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>()
         {
-            return Engine.objects.Where(g => !g.destroyed && g.activeInHierarchy)
-                .SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
+            return Engine.Live().SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
         }
     }
 
@@ -395,7 +397,7 @@ namespace UnityEngine
         /// </summary>
         public static GameObject Find(string name)
         {
-            return Engine.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
+            return Engine.Live().FirstOrDefault(g => g.name == name);
         }
 
         public void SetActive(bool value)
