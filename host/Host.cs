@@ -152,7 +152,7 @@ public class Host
                 Rigidbody2D body => string.Format(CultureInfo.InvariantCulture, " at ({0:0.00}, {1:0.00})", body.transform.position.x, body.transform.position.y),
                 Animator animator => " face " + animator.values.GetValueOrDefault("DiceSide"),
                 AudioSource s => string.Format(CultureInfo.InvariantCulture, " [audio {0} {1}{2} volume {3:0.00}]", s.clip?.name ?? "-",
-                    s.playing ? "playing" : s.paused ? "paused" : "stopped", s.loop ? " loop" : "", s.volume),
+                    s.isPlaying ? "playing" : s.paused ? "paused" : "stopped", s.loop ? " loop" : "", s.volume),
                 _ => ""
             });
         }

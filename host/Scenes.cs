@@ -16,7 +16,7 @@ public static class Scenes
     {
         new GameObject("Services").AddComponent<Initialization>();
         Add<AudioManager>(new GameObject("AudioManager"), "uiClickSound", Clip("click"), "uiTypeSound", Clip("typing"),
-            "backgroundMusic", Clip("music"), "voiceoverClip", Clip("voiceover"));
+            "backgroundMusic", Clip("music"), "voiceoverClip", Clip("voiceover", 20f));
         LobbyManager lobbyManager = new GameObject("LobbyManager").AddComponent<LobbyManager>();
         GameObject templates = Child("Templates", null, false);
         Text("Name", Child("PlayerRow", templates), "");
@@ -174,9 +174,9 @@ public static class Scenes
         return Enumerable.Range(1, count).Select(i => new Sprite { name = role + i }).ToList();
     }
 
-    private static AudioClip Clip(string name)
+    private static AudioClip Clip(string name, float length = 0f)
     {
-        return new AudioClip { name = name };
+        return new AudioClip { name = name, length = length };
     }
 
     private static T Add<T>(GameObject owner, params object[] fields) where T : Component, new()

@@ -36,11 +36,12 @@ public class AudioManager : MonoBehaviour
         }
         else if (Instance != this)
         {
+            // Destroy only takes effect at end of frame, so a duplicate stops here, before it adds
+            // sources and starts a second copy of the music.
             Destroy(gameObject);
+            return;
         }
 
-        // Runs even on a duplicate that was just marked for destruction; Destroy only takes effect
-        // at end of frame, so the rest of Awake still executes on it.
         DontDestroyOnLoad(gameObject);
 
         uiClickAudioSource = gameObject.AddComponent<AudioSource>();
@@ -54,8 +55,7 @@ public class AudioManager : MonoBehaviour
         backgroundMusicAudioSource.loop = true;
         backgroundMusicAudioSource.clip = backgroundMusic;
         backgroundMusicAudioSource.volume = 0.5f;
-        // Music starts as soon as the manager wakes; a duplicate would start its own copy until it
-        // is destroyed.
+        // Music starts as soon as the manager wakes.
         PlayBackgroundMusic();
     }
 
@@ -109,12 +109,11 @@ public class AudioManager : MonoBehaviour
 
     /// <summary>
     /// Three-state toggle: playing goes to paused, paused resumes, and idle starts from the
-    /// beginning. The flags are only set here and in ReplayAudio, so a clip that ends by itself
-    /// still reads as playing.
+    /// beginning. Playing is read from the source, so a clip that ended by itself starts again.
     /// </summary>
     public void PlayPauseAudio()
     {
-        if (isPlaying)
+        if (voiceoverSource.isPlaying)
         {
             voiceoverSource.Pause();
             isPaused = true;

@@ -47,7 +47,7 @@ public class CardDealer : MonoBehaviour
     /// Only called by the host. Each dealt card is removed from its list so no two players get the
     /// same card of one role.
     /// </summary>
-    public void DealCards()
+    public async void DealCards()
     {
         if (guardCardsList.Count == 0 || players.Count == 0)
         {
@@ -57,7 +57,7 @@ public class CardDealer : MonoBehaviour
 
         string playerId = AuthenticationService.Instance.PlayerId;
         // Format is "name-index-role" entries joined by "|", e.g. "Ann-2-Thief|Bob-0-Guard". Names
-        // containing '-' or '|' would break the parsing in GetAssignedCardForPlayer.
+        // containing '|' would break the parsing in GetAssignedCardForPlayer.
         string assignedCardsString = "";
         Player jesterPlayer = null;
 
@@ -122,7 +122,7 @@ public class CardDealer : MonoBehaviour
             // Member visibility lets every lobby member read the assignments from the host's data.
             dataDictionary["AssignedCards"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, assignedCardsString);
 
-            LobbyService.Instance.UpdatePlayerAsync(LobbyManager.Instance.JoinedLobby.Id, playerId, new UpdatePlayerOptions
+            await LobbyService.Instance.UpdatePlayerAsync(LobbyManager.Instance.JoinedLobby.Id, playerId, new UpdatePlayerOptions
             {
                 Data = dataDictionary
             });
@@ -189,16 +189,18 @@ public class CardDealer : MonoBehaviour
                 string playerName = GetPlayerName(playerId);
                 foreach (string assignedCardInfo in assignedCardsString.Split('|'))
                 {
+                    // A name may itself hold '-', so the index and role are the last two fields.
                     string[] assignedCardInfoSplit = assignedCardInfo.Split('-');
-                    if (assignedCardInfoSplit.Length == 3 && assignedCardInfoSplit[0] == playerName)
+                    int fields = assignedCardInfoSplit.Length;
+                    if (fields >= 3 && string.Join("-", assignedCardInfoSplit.Take(fields - 2)) == playerName)
                     {
-                        // Throws if the middle field is not an integer.
-                        int chosenCardIndex = int.Parse(assignedCardInfoSplit[1]);
-                        string playerRole = assignedCardInfoSplit[2];
+                        // Throws if the index field is not an integer.
+                        int chosenCardIndex = int.Parse(assignedCardInfoSplit[fields - 2]);
+                        string playerRole = assignedCardInfoSplit[fields - 1];
 
                         TakeCardEvent?.Invoke(chosenCardIndex, playerRole);
 
-                        return assignedCardInfoSplit[1]; // Card number found and returned
+                        return assignedCardInfoSplit[fields - 2]; // Card number found and returned
                     }
                 }
             }

@@ -105,8 +105,11 @@ public class LobbyManager : MonoBehaviour
                 heartbeatTimer = heartbeatTimerMax;
                 await LobbyService.Instance.SendHeartbeatPingAsync(hostLobby.Id);
                 // For the host this logs the latest polled snapshot, which polling keeps
-                // replacing.
-                LogPlayers(joinedLobby);
+                // replacing, unless the host left while the ping was in flight.
+                if (joinedLobby != null)
+                {
+                    LogPlayers(joinedLobby);
+                }
             }
         }
     }
@@ -133,6 +136,7 @@ public class LobbyManager : MonoBehaviour
         }
         catch (LobbyServiceException e)
         {
+            isHost = false;
             Debug.LogError("Error creating lobby: " + e.Message);
         }
     }
@@ -235,6 +239,11 @@ public class LobbyManager : MonoBehaviour
                 lobbyUpdateTimer = lobbyUpdateTimerMax;
 
                 Lobby lobby = await LobbyService.Instance.GetLobbyAsync(joinedLobby.Id);
+                // A player who left while the request was in flight stays out of the lobby.
+                if (joinedLobby == null)
+                {
+                    return;
+                }
                 joinedLobby = lobby;
 
                 // Only Ids and their order are compared, so changes to ready flags alone never

@@ -39,34 +39,34 @@ public class PlayerLobbyUI : MonoBehaviour
         SetUpReadyButton();
     }
 
-    private void AddPlayer(string playerName)
+    private void AddPlayer(string playerId, string playerName)
     {
         GameObject playerUIObject = Instantiate(playerUIPrefab, playerListPanel);
         playerUIObject.GetComponentInChildren<TMP_Text>().text = playerName;
-        playerUIObjects[playerName] = playerUIObject;
+        playerUIObjects[playerId] = playerUIObject;
     }
 
-    private void RemovePlayer(string playerName)
+    private void RemovePlayer(string playerId)
     {
         GameObject value;
-        if(playerUIObjects.TryGetValue(playerName, out value))
+        if(playerUIObjects.TryGetValue(playerId, out value))
         {
             Destroy(value);
-            playerUIObjects.Remove(playerName);
+            playerUIObjects.Remove(playerId);
         }
     }
 
     /// <summary>
-    /// Keys removed here are compared with player ids, while AddPlayer keys entries by display
-    /// name.
+    /// Rows are keyed by player id, so only players who left lose their row, and players who share
+    /// a display name each keep their own.
     /// </summary>
     private void OnPlayersUpdated(List<Player> players)
     {
-        foreach (var playerName in playerUIObjects.Keys.ToList())
+        foreach (var playerId in playerUIObjects.Keys.ToList())
         {
-            if (!players.Exists(player => player.Id == playerName))
+            if (!players.Exists(player => player.Id == playerId))
             {
-                RemovePlayer(playerName);
+                RemovePlayer(playerId);
             }
         }
 
@@ -75,7 +75,7 @@ public class PlayerLobbyUI : MonoBehaviour
             if (!playerUIObjects.ContainsKey(player.Id))
             {
                 string playerName = player.Data["PlayerName"].Value;
-                AddPlayer(playerName);
+                AddPlayer(player.Id, playerName);
             }
         }
     }

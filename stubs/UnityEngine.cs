@@ -685,10 +685,12 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
+        public float length;
     }
 
     /// <summary>
-    /// A plain audio device: keeps its state and prints a line for each sound it starts.
+    /// A plain audio device: keeps its state, ends a clip that doesn't loop after its length, and
+    /// prints a line for each sound it starts.
     /// </summary>
     public class AudioSource : Behaviour
     {
@@ -697,11 +699,15 @@ namespace UnityEngine
         public float volume = 1f;
         internal bool playing;
         internal bool paused;
+        private float end;
+
+        public bool isPlaying => playing && (loop || Time.time < end);
 
         public void Play()
         {
             playing = true;
             paused = false;
+            end = Time.time + (clip?.length ?? 0f);
             Debug.Log("[sound] " + clip?.name + (loop ? " (loop)" : ""));
         }
 
@@ -716,15 +722,26 @@ namespace UnityEngine
             paused = false;
         }
 
+        /// <summary>
+        /// While paused, end holds the time that is left.
+        /// </summary>
         public void Pause()
         {
-            paused = paused || playing;
+            if (isPlaying)
+            {
+                paused = true;
+                end -= Time.time;
+            }
             playing = false;
         }
 
         public void UnPause()
         {
-            playing = playing || paused;
+            if (paused)
+            {
+                playing = true;
+                end += Time.time;
+            }
             paused = false;
         }
     }

@@ -68,12 +68,13 @@ public class GameplayTests : Phone
     [Fact]
     public void AfterTheRollEachPhoneShowsItsOwnCardAndCanFlipItAndHideTheDie()
     {
+        me = "Ann-Marie";
         string lobbyId = Started(0, "bob", "cy", "di");
         Roll();
-        string[] mine = new[] { "Thief", "Guard" }.SelectMany(role => Assigned(lobbyId, role)).Single(e => e.StartsWith("Ann-")).Split('-');
-        Assert.Contains("Card/CardImage sprite " + mine[2] + (int.Parse(mine[1]) + 1), Screen);
-        Assert.Contains("Card/Title \"" + mine[2] + "\"", Screen);
-        Assert.Contains("Card/Description \"" + (mine[2] == "Thief" ? "Take the treasure" : "Find the Thief."), Screen);
+        string[] mine = new[] { "Thief", "Guard" }.SelectMany(role => Assigned(lobbyId, role)).Single(e => e.StartsWith("Ann-Marie-")).Split('-');
+        Assert.Contains("Card/CardImage sprite " + mine[3] + (int.Parse(mine[2]) + 1), Screen);
+        Assert.Contains("Card/Title \"" + mine[3] + "\"", Screen);
+        Assert.Contains("Card/Description \"" + (mine[3] == "Thief" ? "Take the treasure" : "Find the Thief."), Screen);
         Do("flip");
         Assert.DoesNotContain("Card/Title", Screen);
         Assert.Contains("Card/CardFrame sprite CardBack", Screen);

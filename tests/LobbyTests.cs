@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
 using UnityEngine;
@@ -42,6 +43,11 @@ public class LobbyTests : Phone
         LobbyStore.RemovePlayer(lobby.Id, "cy");
         phone.Run(1.2f);
         Assert.DoesNotContain("\"Cy\"", Screen);
+        LobbyStore.JoinByCode(lobby.LobbyCode, Named("Hal"), "hal2");
+        phone.Run(1.2f);
+        LobbyStore.RemovePlayer(lobby.Id, "hal2");
+        phone.Run(1.2f);
+        Assert.Single(Regex.Matches(Screen, "/Name \"Hal\""));
     }
 
     [Fact]

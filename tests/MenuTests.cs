@@ -52,6 +52,9 @@ public class MenuTests : Phone
         Assert.Contains("PlayButton/Text \"Pause\"", Screen);
         Assert.Contains("[audio voiceover playing", Screen);
         Assert.Equal(2, Regex.Matches(log.ToString(), @"\[sound\] voiceover").Count);
+        phone.Run(21f);
+        Do("play");
+        Assert.Contains("[audio voiceover playing", Screen);
     }
 
     [Fact]

@@ -18,6 +18,7 @@ public abstract class Phone : IDisposable
     private readonly string store = Path.Combine(Path.GetTempPath(), "lobby-test-" + Guid.NewGuid().ToString("N"));
     protected readonly StringWriter log = new StringWriter();
     protected readonly Host phone;
+    protected string me = "Ann";
 
     protected Phone()
     {
@@ -74,11 +75,11 @@ public abstract class Phone : IDisposable
     }
 
     /// <summary>
-    /// This phone, as "Ann", creates a lobby and the named guests join it; returns its id.
+    /// This phone, as me, creates a lobby and the named guests join it; returns its id.
     /// </summary>
     protected string Create(params string[] guests)
     {
-        Do("name Ann", "create Room");
+        Do("name " + me, "create Room");
         Lobby lobby = LobbyStore.Get(LobbyManager.Instance.JoinedLobby.Id);
         foreach (string guest in guests)
         {
