@@ -697,7 +697,7 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public float volume = 1f;
-        internal bool playing;
+        private bool playing;
         internal bool paused;
         private float end;
 
