@@ -422,7 +422,7 @@ public class LobbyManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the given key is sent. Default IndexOptions leaves it unindexed.
+    /// Only the given key is sent, with no index option, so it is left unindexed.
     /// </summary>
     private async Task SetLobbyData(string data, string value, DataObject.VisibilityOptions visibility, Action onComplete = null)
     {
@@ -431,7 +431,7 @@ public class LobbyManager : MonoBehaviour
             Data = new Dictionary<string, DataObject>
             {
                 {
-                    data, new DataObject(visibility, value, default(DataObject.IndexOptions))
+                    data, new DataObject(visibility, value)
                 }
             }
         };

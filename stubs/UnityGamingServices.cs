@@ -311,11 +311,10 @@ namespace Unity.Services.Lobbies.Models
 
     public class DataObject
     {
-        public DataObject(VisibilityOptions visibility, string value, IndexOptions index)
+        public DataObject(VisibilityOptions visibility, string value)
         {
             Visibility = visibility;
             Value = value;
-            Index = index;
         }
 
         public enum VisibilityOptions
@@ -323,13 +322,7 @@ namespace Unity.Services.Lobbies.Models
             Member
         }
 
-        public enum IndexOptions
-        {
-            None
-        }
-
         public VisibilityOptions Visibility { get; }
         public string Value { get; }
-        public IndexOptions Index { get; }
     }
 }

@@ -130,7 +130,7 @@ public class LobbyTests : Phone
         Do("name Bob", "join " + lobby.LobbyCode, "ready");
         LobbyStore.UpdateLobby(lobby.Id, new System.Collections.Generic.Dictionary<string, DataObject>
         {
-            ["gameMode"] = new DataObject(DataObject.VisibilityOptions.Member, "Jester", default(DataObject.IndexOptions))
+            ["gameMode"] = new DataObject(DataObject.VisibilityOptions.Member, "Jester")
         });
         SetPlayer(lobby.Id, "hal", "GameStarted", "True");
         phone.Run(4.5f);
