@@ -68,10 +68,9 @@ public class CardDealer : MonoBehaviour
             string jesterPlayerName = jesterPlayer.Data.ContainsKey("PlayerName") ? jesterPlayer.Data["PlayerName"].Value : "Unknown Player";
 
             int jesterRandomCardIndex = UnityEngine.Random.Range(0, cultistCardList.Count);
-            int chosenJesterCardIndex = jesterRandomCardIndex;
-            Debug.Log("Assigning jester card index: " + chosenJesterCardIndex + " to player: " + jesterPlayerName);
+            Debug.Log("Assigning jester card index: " + jesterRandomCardIndex + " to player: " + jesterPlayerName);
             // RoleList order is fixed by use here: 0 thief, 1 guard, 2 jester.
-            assignedCardsString += jesterPlayerName + "-" + chosenJesterCardIndex.ToString() + "-" + GamePlayManager.Instance.RoleList[2].role;
+            assignedCardsString += jesterPlayerName + "-" + jesterRandomCardIndex.ToString() + "-" + GamePlayManager.Instance.RoleList[2].role;
             assignedCardsString += "|";
             // Clients index the untouched deal lists. One card is drawn from each of the jester's
             // and thief's lists, so the drawn index is its position there; guards look theirs up.
@@ -84,9 +83,8 @@ public class CardDealer : MonoBehaviour
             string thiefPlayerName = thiefPlayer.Data.ContainsKey("PlayerName") ? thiefPlayer.Data["PlayerName"].Value : "Unknown Player";
 
             int thiefRandomCardIndex = UnityEngine.Random.Range(0, thiefCardsList.Count);
-            int chosenThiefCardIndex = thiefRandomCardIndex;
-            Debug.Log("Assigning thief card index: " + chosenThiefCardIndex + " to player: " + thiefPlayerName);
-            assignedCardsString += thiefPlayerName + "-" + chosenThiefCardIndex.ToString() + "-" + GamePlayManager.Instance.RoleList[0].role;
+            Debug.Log("Assigning thief card index: " + thiefRandomCardIndex + " to player: " + thiefPlayerName);
+            assignedCardsString += thiefPlayerName + "-" + thiefRandomCardIndex.ToString() + "-" + GamePlayManager.Instance.RoleList[0].role;
             assignedCardsString += "|";
             thiefCardsList.RemoveAt(thiefRandomCardIndex);
         }

@@ -313,7 +313,6 @@ public class LobbyManager : MonoBehaviour
     {
         try
         {
-            var playerId = AuthenticationService.Instance.PlayerId;
             // The host starts only when every player, host included, has IsReady "True". Otherwise
             // the press does nothing.
             if (hostLobby != null)
